@@ -42,6 +42,8 @@ namespace Selbetra.Webterminal.Updateservice.Manager
         private string _Webdavpassword { get; set; }
         private const string SelbetraWebsitename = "Selbetra.WebterminalV2";
         private const string SelbetraWebterminalVersioninfoJsonFilename = "Selbetra.Webterminal.Versioninfo.json";
+        private static string AppsUrl => ConfigurationManager.AppSettings["appsurl"] ?? "https://apps.vendor.example";
+        private static string UpdatesUrl => ConfigurationManager.AppSettings["updatesurl"] ?? "https://updates.vendor.example";
 
         #endregion
         #region Constructor
@@ -329,15 +331,15 @@ namespace Selbetra.Webterminal.Updateservice.Manager
                     // the missing file.
                     if (string.IsNullOrEmpty(_Version) || _Version == "Stable")
                     {
-                        webClient.DownloadFile(new Uri($"https://apps.vendor.example/webterminalv2/{CustomerCurrentSelbetraVersion}/{SelbetraWebsitename}_{RemoteWebterminalVersion.Version}.exe"), newexepath);
+                        webClient.DownloadFile(new Uri($"{AppsUrl}/webterminalv2/{CustomerCurrentSelbetraVersion}/{SelbetraWebsitename}_{RemoteWebterminalVersion.Version}.exe"), newexepath);
                     }
                     switch (_Version)
                     {
                         case "Beta":
-                            webClient.DownloadFile(new Uri($"https://apps.vendor.example/webterminalv2/{CustomerCurrentSelbetraVersion}/Beta/{SelbetraWebsitename}_{RemoteWebterminalVersion.Version}.exe"), newexepath);
+                            webClient.DownloadFile(new Uri($"{AppsUrl}/webterminalv2/{CustomerCurrentSelbetraVersion}/Beta/{SelbetraWebsitename}_{RemoteWebterminalVersion.Version}.exe"), newexepath);
                             break;
                         case "Alpha":
-                            webClient.DownloadFile(new Uri($"https://apps.vendor.example/webterminalv2/{CustomerCurrentSelbetraVersion}/Alpha/{SelbetraWebsitename}_{RemoteWebterminalVersion.Version}.exe"), newexepath);
+                            webClient.DownloadFile(new Uri($"{AppsUrl}/webterminalv2/{CustomerCurrentSelbetraVersion}/Alpha/{SelbetraWebsitename}_{RemoteWebterminalVersion.Version}.exe"), newexepath);
                             break;
                     }
                     #endregion
@@ -424,18 +426,18 @@ namespace Selbetra.Webterminal.Updateservice.Manager
                     // The log line always shows the Stable URL, even for Beta and Alpha.
                     if (string.IsNullOrEmpty(_Version) || _Version == "Stable")
                     {
-                        LogManager.Logging("Get RemoveVersionInfo from https://apps.vendor.example/webterminal/v2/" + xVersionFolder + "/" + SelbetraWebterminalVersioninfoJsonFilename + "");
-                        json = webClient.DownloadString("https://apps.vendor.example/webterminal/v2/" + xVersionFolder + "/" + SelbetraWebterminalVersioninfoJsonFilename + "");
+                        LogManager.Logging("Get RemoveVersionInfo from " + AppsUrl + "/webterminal/v2/" + xVersionFolder + "/" + SelbetraWebterminalVersioninfoJsonFilename + "");
+                        json = webClient.DownloadString(AppsUrl + "/webterminal/v2/" + xVersionFolder + "/" + SelbetraWebterminalVersioninfoJsonFilename + "");
                     }
                     switch (_Version)
                     {
                         case "Beta":
-                            LogManager.Logging("Get RemoveVersionInfo from https://apps.vendor.example/webterminal/v2/" + xVersionFolder + "/" + SelbetraWebterminalVersioninfoJsonFilename + "");
-                            json = webClient.DownloadString("https://apps.vendor.example/webterminal/v2/" + xVersionFolder + "/Beta/" + SelbetraWebterminalVersioninfoJsonFilename + "");
+                            LogManager.Logging("Get RemoveVersionInfo from " + AppsUrl + "/webterminal/v2/" + xVersionFolder + "/" + SelbetraWebterminalVersioninfoJsonFilename + "");
+                            json = webClient.DownloadString(AppsUrl + "/webterminal/v2/" + xVersionFolder + "/Beta/" + SelbetraWebterminalVersioninfoJsonFilename + "");
                             break;
                         case "Alpha":
-                            LogManager.Logging("Get RemoveVersionInfo from https://apps.vendor.example/webterminal/v2/" + xVersionFolder + "/" + SelbetraWebterminalVersioninfoJsonFilename + "");
-                            json = webClient.DownloadString("https://apps.vendor.example/webterminal/v2/" + xVersionFolder + "/Alpha/" + SelbetraWebterminalVersioninfoJsonFilename + "");
+                            LogManager.Logging("Get RemoveVersionInfo from " + AppsUrl + "/webterminal/v2/" + xVersionFolder + "/" + SelbetraWebterminalVersioninfoJsonFilename + "");
+                            json = webClient.DownloadString(AppsUrl + "/webterminal/v2/" + xVersionFolder + "/Alpha/" + SelbetraWebterminalVersioninfoJsonFilename + "");
                             break;
                     }
                     #endregion
@@ -468,7 +470,7 @@ namespace Selbetra.Webterminal.Updateservice.Manager
 
                     FormUrlEncodedContent content = new FormUrlEncodedContent(values);
 
-                    var result = client.PostAsync("https://updates.vendor.example/getVersion.php", content).Result;
+                    var result = client.PostAsync(UpdatesUrl + "/getVersion.php", content).Result;
 
                     string resultContent = result.Content.ReadAsStringAsync().Result;
 

@@ -1,5 +1,7 @@
 using System;
+using System.Configuration;
 using System.IO;
+using Selbetra.Webterminal.Updateservice.Manager;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -7,10 +9,65 @@ using Xunit;
 namespace Selbetra.Webterminal.Updateservice.Tests
 {
     /// <summary>
-    /// Gemeinsame Umgebung der Tests: Programmordner, Log und appSettings.
+    /// Gemeinsame Umgebung der Tests: Programmordner, Log, appSettings und der einmal
+    /// gestartete Update-Server-Stand-in.
     /// </summary>
     internal static class TestEnvironment
     {
         public static readonly string LogFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Selbetra.Webterminal.Updateservice.log");
+        public static readonly string IisWebPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "testdata", "iis");
+        public static readonly string ServerRoot = NewFolder("server");
+
+        static TestEnvironment()
+        {
+            // Mono liest die appSettings nur einmal ein: die absoluten Ordner werden vor dem
+            // ersten Lesen in die Konfigurationsdatei geschrieben.
+            Configuration config = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
+            config.AppSettings.Settings["iiswebpath"].Value = IisWebPath;
+            config.Save();
+            UpdateServer.Program.Start(new Uri(ConfigurationManager.AppSettings["appsurl"]).Port, ServerRoot);
+        }
+
+        /// <summary>
+        /// Legt einen leeren Ordner unter testdata/ im Programmordner an.
+        /// </summary>
+        public static string NewFolder(string xName)
+        {
+            string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "testdata", xName);
+            if (Directory.Exists(path)) Directory.Delete(path, true);
+            Directory.CreateDirectory(path);
+            return path;
+        }
+
+        /// <summary>
+        /// Schreibt eine Datei unter den Ordner, samt fehlender Unterordner.
+        /// </summary>
+        public static void WriteFile(string xFolder, string xRelativePath, string xContent)
+        {
+            string path = Path.Combine(xFolder, xRelativePath);
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            File.WriteAllText(path, xContent);
+        }
+
+        /// <summary>
+        /// Kunde K1 auf Stable mit 5.3.0.2, entfernt liegt 5.3.1.0 bereit; iiswebpath ist leer.
+        /// </summary>
+        public static string PrepareStableCustomer()
+        {
+            WriteFile(ServerRoot, "customers.json", "{\"K1\":{\"Software\":{\"Stable\":\"5.3.0.2\",\"Beta\":\"5.4.2.1\"}}}");
+            WriteFile(ServerRoot, "webterminal/v2/5.3/Selbetra.Webterminal.Versioninfo.json", Versioninfo("5.3.1.0"));
+            return NewFolder("iis");
+        }
+
+        public static string Versioninfo(string xVersion)
+        {
+            return "{\"Product\":\"Selbetra.WebterminalV2\",\"Version\":\"" + xVersion + "\",\"Releasedate\":\"2026-12-01T00:00:00\"}";
+        }
+
+        public static WebterminalUpdateManager CreateManager(string xInterneKundenId, string xVersion)
+        {
+            return new WebterminalUpdateManager("db01", "selbetra", "sa", "geheim", "12", "admin", "pw", @"C:\Selbetra", xInterneKundenId, "8082", xVersion,
+                                                "fs01", @"\\fs01\files", "mde", @"C:\Translation", null, "dav", "davpw");
+        }
     }
 }
