@@ -15,6 +15,7 @@ namespace Selbetra.Webterminal.Updateservice.Tests
     internal static class TestEnvironment
     {
         public static readonly string LogFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Selbetra.Webterminal.Updateservice.log");
+        public static readonly string BuildsPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Builds");
         public static readonly string IisWebPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "testdata", "iis");
         public static readonly string ServerRoot = NewFolder("server");
 
@@ -50,13 +51,25 @@ namespace Selbetra.Webterminal.Updateservice.Tests
         }
 
         /// <summary>
-        /// Kunde K1 auf Stable mit 5.3.0.2, entfernt liegt 5.3.1.0 bereit; iiswebpath ist leer.
+        /// Kunde K1 auf Stable mit 5.3.0.2, entfernt liegt 5.3.1.0 bereit; iiswebpath und
+        /// Builds sind leer.
         /// </summary>
         public static string PrepareStableCustomer()
         {
+            if (Directory.Exists(BuildsPath)) Directory.Delete(BuildsPath, true);
             WriteFile(ServerRoot, "customers.json", "{\"K1\":{\"Software\":{\"Stable\":\"5.3.0.2\",\"Beta\":\"5.4.2.1\"}}}");
             WriteFile(ServerRoot, "webterminal/v2/5.3/Selbetra.Webterminal.Versioninfo.json", Versioninfo("5.3.1.0"));
             return NewFolder("iis");
+        }
+
+        /// <summary>
+        /// Stellt die Datei als Paket 5.3.1.0 auf dem Update-Server bereit.
+        /// </summary>
+        public static void ServePackage(string xPackageFile)
+        {
+            string path = Path.Combine(ServerRoot, "webterminalv2", "5.3", "Selbetra.WebterminalV2_5.3.1.0.exe");
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            File.Copy(xPackageFile, path, true);
         }
 
         public static string Versioninfo(string xVersion)
