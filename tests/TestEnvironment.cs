@@ -17,15 +17,18 @@ namespace Selbetra.Webterminal.Updateservice.Tests
         public static readonly string LogFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Selbetra.Webterminal.Updateservice.log");
         public static readonly string BuildsPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Builds");
         public static readonly string IisWebPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "testdata", "iis");
+        public static readonly string UdfPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "testdata", "udf");
         public static readonly string ServerRoot = NewFolder("server");
 
         static TestEnvironment()
         {
-            // Mono liest die appSettings nur einmal ein: die absoluten Ordner werden vor dem
-            // ersten Lesen in die Konfigurationsdatei geschrieben.
+            // Mono liest die appSettings nur einmal ein und, sobald System.Web geladen ist, aus
+            // Web.config: die Testordner werden vor dem ersten Lesen in beide Dateien geschrieben.
             Configuration config = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
             config.AppSettings.Settings["iiswebpath"].Value = IisWebPath;
+            config.AppSettings.Settings["fileLocationClientUDF"].Value = UdfPath;
             config.Save();
+            File.Copy(config.FilePath, Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Web.config"), true);
             UpdateServer.Program.Start(new Uri(ConfigurationManager.AppSettings["appsurl"]).Port, ServerRoot);
         }
 
