@@ -380,11 +380,11 @@ namespace Selbetra.Webterminal.Updateservice.Manager
             // Cleanup runs unless the setting parses as false; a missing or unparsable value means
             // delete.
             if (bool.TryParse(ConfigurationManager.AppSettings["cleaniisfolder"], out bool deleteold) && !deleteold) return;
-            // Keeps the six newest site folders across all clients and ports, since the filter is
-            // only the site name prefix.
+            // Keeps the six newest site folders of this client number and port; other sites'
+            // folders stay.
             List<DirectoryInfo> xDirectoryInfoList = new DirectoryInfo(ConfigurationManager.AppSettings["iiswebpath"])
                                                      .EnumerateDirectories()
-                                                     .Where(xF => xF.Name.StartsWith($"{SelbetraWebsitename}_"))
+                                                     .Where(xF => xF.Name.StartsWith($"{SelbetraWebsitename}_{_Selbetramandantennummer}_") && xF.Name.EndsWith($"_{_Websiteport}"))
                                                      .OrderByDescending(f => f.CreationTime)
                                                      .Skip(6)
                                                      .ToList();
@@ -402,7 +402,7 @@ namespace Selbetra.Webterminal.Updateservice.Manager
                                                      .EnumerateDirectories()
                                                      .OrderByDescending(f => f.CreationTime)
                                                      .ToList()
-                                                     .FindAll(xF => xF.Name.Contains(SelbetraWebsitename) && xF.Name.Contains($"_{_Selbetramandantennummer}_") && xF.Name.Contains($"_{_Websiteport}"));
+                                                     .FindAll(xF => xF.Name.Contains(SelbetraWebsitename) && xF.Name.Contains($"_{_Selbetramandantennummer}_") && xF.Name.EndsWith($"_{_Websiteport}"));
             if (xDirectoryInfoList.Count <= 0) return null;
 
             DirectoryInfo xDirectoryInfo = xDirectoryInfoList.ElementAt(0);

@@ -23,6 +23,10 @@ namespace Selbetra.Webterminal.Updateservice.Tests
 
             TestEnvironment.WriteFile(iisWebPath, versioninfo, TestEnvironment.Versioninfo("5.3.1.0"));
             Assert.False(TestEnvironment.CreateManager("K1", "Stable").CheckForUpdate());
+
+            // Ein neuerer Ordner derselben Mandantennummer auf Port 80820 gehört nicht zu Port 8082.
+            TestEnvironment.WriteFile(iisWebPath, "Selbetra.WebterminalV2_12_5.3.0.2_80820/Selbetra.Webterminal.Versioninfo.json", TestEnvironment.Versioninfo("5.3.0.2"));
+            Assert.False(TestEnvironment.CreateManager("K1", "Stable").CheckForUpdate());
         }
 
         [Fact]

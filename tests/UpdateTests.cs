@@ -38,6 +38,8 @@ namespace Selbetra.Webterminal.Updateservice.Tests
             TestEnvironment.ServePackage(package);
             Environment.SetEnvironmentVariable("WINTRUST_CAFILE", Path.Combine(Path.GetDirectoryName(package), "codesign.crt"));
 
+            string[] otherSites = { Path.Combine(iisWebPath, "Selbetra.WebterminalV2_13_5.2.1.0_8082"), Path.Combine(iisWebPath, "Selbetra.WebterminalV2_12_5.2.1.0_80820") };
+            Array.ForEach(otherSites, xS => Directory.CreateDirectory(xS));
             for (int i = 1; i <= 8; i++)
             {
                 TestEnvironment.WriteFile(iisWebPath, $"Selbetra.WebterminalV2_12_5.2.{i}.0_8082/Selbetra.Webterminal.Versioninfo.json", TestEnvironment.Versioninfo($"5.2.{i}.0"));
@@ -66,8 +68,9 @@ namespace Selbetra.Webterminal.Updateservice.Tests
                 Assert.Equal(new[] { "/ " + newSite, "/api " + Path.Combine(newSite, "api") }, site.Applications.Select(xA => xA.Path + " " + xA.VirtualDirectories[0].PhysicalPath));
             }
             string[] siteFolders = Directory.GetDirectories(iisWebPath);
-            Assert.Equal(6, siteFolders.Length);
+            Assert.Equal(8, siteFolders.Length);
             Assert.Contains(newSite, siteFolders);
+            Assert.All(otherSites, xS => Assert.Contains(xS, siteFolders));
             string fileserverLog = Path.Combine(ProgramFolder, "fileserver.log");
             for (int i = 0; i < 100 && (!File.Exists(fileserverLog) || File.ReadAllLines(fileserverLog).Length < 2); i++)
             {
