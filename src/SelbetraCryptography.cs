@@ -73,11 +73,10 @@ namespace Selbetra.Webterminal.Updateservice.Manager
         {
             // Builds the key from the even-indexed bytes 0, 2, …, 14 of a new GUID.
             byte[] key = new byte[8];
-            Guid guid = Guid.NewGuid();
-            byte[] array = guid.ToByteArray();
+            byte[] guidBytes = Guid.NewGuid().ToByteArray();
             for (int i = 0; i < 8; i++)
             {
-                key[i] = array[i * 2];
+                key[i] = guidBytes[i * 2];
             }
             return key;
         }
@@ -98,20 +97,20 @@ namespace Selbetra.Webterminal.Updateservice.Manager
             if (!String.IsNullOrEmpty(xEncryptedText))
             {
                 byte[] encryptedTextBytes = Convert.FromBase64String(xEncryptedText);
-                Rijndael managed = Rijndael.Create();
+                Rijndael rijndael = Rijndael.Create();
                 // xSecondKey is the IV and xFirstKey the key, as RijndaelEncrypt returns them.
                 // With the default 128-bit block the IV must be 16 bytes and the key 16, 24 or 32
                 // bytes.
-                managed.IV = xSecondKey;
-                managed.Key = xFirstKey;
-                MemoryStream stream = new MemoryStream();
-                CryptoStream stream2 = new CryptoStream(stream, managed.CreateDecryptor(), CryptoStreamMode.Write);
-                stream2.Write(encryptedTextBytes, 0, encryptedTextBytes.Length);
-                stream2.Flush();
+                rijndael.IV = xSecondKey;
+                rijndael.Key = xFirstKey;
+                MemoryStream memoryStream = new MemoryStream();
+                CryptoStream cryptoStream = new CryptoStream(memoryStream, rijndael.CreateDecryptor(), CryptoStreamMode.Write);
+                cryptoStream.Write(encryptedTextBytes, 0, encryptedTextBytes.Length);
+                cryptoStream.Flush();
                 // Close writes the final block and removes the padding. A wrong key or IV usually
                 // throws here. ToArray still works on the closed MemoryStream.
-                stream2.Close();
-                retval = Encoding.UTF8.GetString(stream.ToArray());
+                cryptoStream.Close();
+                retval = Encoding.UTF8.GetString(memoryStream.ToArray());
             }
             else
             {
@@ -130,28 +129,28 @@ namespace Selbetra.Webterminal.Updateservice.Manager
         public static string RijndaelEncrypt(string xPlainText,out byte[] xFirstKey, out byte[] xSecondKey)
         {
             string retval = "";
-            Rijndael managed = Rijndael.Create();
+            Rijndael rijndael = Rijndael.Create();
             // A fresh random key and IV are made on every call. The ciphertext can only be
             // decrypted with both returned arrays, and they are returned even when the text is
             // empty.
-            managed.GenerateIV();
-            managed.GenerateKey();
-            xSecondKey = managed.IV;
-            xFirstKey = managed.Key;
+            rijndael.GenerateIV();
+            rijndael.GenerateKey();
+            xSecondKey = rijndael.IV;
+            xFirstKey = rijndael.Key;
 
             if (!String.IsNullOrEmpty(xPlainText))
             {
                 byte[] bytes = Encoding.UTF8.GetBytes(xPlainText);
-                MemoryStream stream = new MemoryStream();
-                CryptoStream stream2 = new CryptoStream(stream, managed.CreateEncryptor(), CryptoStreamMode.Write);
-                stream2.Write(bytes, 0, bytes.Length);
+                MemoryStream memoryStream = new MemoryStream();
+                CryptoStream cryptoStream = new CryptoStream(memoryStream, rijndael.CreateEncryptor(), CryptoStreamMode.Write);
+                cryptoStream.Write(bytes, 0, bytes.Length);
                 // Writes the padded last block; it must come before ToArray or the output is cut
                 // short. For example, 5 plaintext bytes give 16 cipher bytes (24 base64 chars),
                 // and 20 bytes give 32 (44 chars).
-                stream2.FlushFinalBlock();
-                stream.Flush();
-                retval = Convert.ToBase64String(stream.ToArray());
-                stream2.Close();
+                cryptoStream.FlushFinalBlock();
+                memoryStream.Flush();
+                retval = Convert.ToBase64String(memoryStream.ToArray());
+                cryptoStream.Close();
             }
             else
             {
