@@ -82,10 +82,9 @@ namespace Selbetra.Webterminal.Updateservice.Manager
                     pool.StartMode = StartMode.AlwaysRunning;
                     pool.ManagedPipelineMode = ManagedPipelineMode.Integrated;
                     pool.Enable32BitAppOnWin64 = true;
-                    pool.StartMode = StartMode.AlwaysRunning;
                     // A zero idle timeout means the worker process is never shut down for being
                     // idle.
-                    pool.ProcessModel.IdleTimeout = new TimeSpan(0, 0, 0); //never
+                    pool.ProcessModel.IdleTimeout = TimeSpan.Zero; //never
 
                     //E - Änderungen speichern 
                     serverManager.CommitChanges();
