@@ -199,13 +199,13 @@ namespace Selbetra.Webterminal.Updateservice.Manager
                 // touched, not the highest name.
                 if (!string.IsNullOrEmpty(_FileLocationClientUDF) && Directory.Exists(_FileLocationClientUDF) && Directory.GetDirectories(_FileLocationClientUDF).Any())
                 {
-                    DirectoryInfo neusterOrderUDF = new DirectoryInfo(_FileLocationClientUDF).GetDirectories().OrderByDescending(xF => xF.LastWriteTimeUtc).First();
-                    LogManager.Logging("Neuster Ordner: " + neusterOrderUDF.FullName);
-                    if (File.Exists(Path.Combine(neusterOrderUDF.FullName, "BRIRITOR.Selbetra.UDF.dll")))
+                    DirectoryInfo neusterOrdnerUDF = new DirectoryInfo(_FileLocationClientUDF).GetDirectories().OrderByDescending(xF => xF.LastWriteTimeUtc).First();
+                    LogManager.Logging("Neuster Ordner: " + neusterOrdnerUDF.FullName);
+                    if (File.Exists(Path.Combine(neusterOrdnerUDF.FullName, "BRIRITOR.Selbetra.UDF.dll")))
                     {
                         string UDFDestinationpath = Path.Combine(ConfigurationManager.AppSettings["iiswebpath"], $"{SelbetraWebsitename}_{_Selbetramandantennummer}_{RemoteWebterminalVersion.Version}_{_Websiteport}", "api", "bin");
-                        LogManager.Logging("Kopiere BRIRITOR.Selbetra.UDF.DLL von  " + neusterOrderUDF.FullName + " nach " + UDFDestinationpath);
-                        File.Copy(Path.Combine(neusterOrderUDF.FullName, "BRIRITOR.Selbetra.UDF.dll"), Path.Combine(UDFDestinationpath, "BRIRITOR.Selbetra.UDF.dll"), true);
+                        LogManager.Logging("Kopiere BRIRITOR.Selbetra.UDF.DLL von  " + neusterOrdnerUDF.FullName + " nach " + UDFDestinationpath);
+                        File.Copy(Path.Combine(neusterOrdnerUDF.FullName, "BRIRITOR.Selbetra.UDF.dll"), Path.Combine(UDFDestinationpath, "BRIRITOR.Selbetra.UDF.dll"), true);
                         LogManager.Logging("Kopiervorgang UDF beendet");
                     }
                 }
@@ -426,18 +426,18 @@ namespace Selbetra.Webterminal.Updateservice.Manager
                     // The log line always shows the Stable URL, even for Beta and Alpha.
                     if (string.IsNullOrEmpty(_Version) || _Version == "Stable")
                     {
-                        LogManager.Logging("Get RemoveVersionInfo from " + AppsUrl + "/webterminal/v2/" + xVersionFolder + "/" + SelbetraWebterminalVersioninfoJsonFilename + "");
-                        json = webClient.DownloadString(AppsUrl + "/webterminal/v2/" + xVersionFolder + "/" + SelbetraWebterminalVersioninfoJsonFilename + "");
+                        LogManager.Logging("Get RemoveVersionInfo from " + AppsUrl + "/webterminal/v2/" + xVersionFolder + "/" + SelbetraWebterminalVersioninfoJsonFilename);
+                        json = webClient.DownloadString(AppsUrl + "/webterminal/v2/" + xVersionFolder + "/" + SelbetraWebterminalVersioninfoJsonFilename);
                     }
                     switch (_Version)
                     {
                         case "Beta":
-                            LogManager.Logging("Get RemoveVersionInfo from " + AppsUrl + "/webterminal/v2/" + xVersionFolder + "/" + SelbetraWebterminalVersioninfoJsonFilename + "");
-                            json = webClient.DownloadString(AppsUrl + "/webterminal/v2/" + xVersionFolder + "/Beta/" + SelbetraWebterminalVersioninfoJsonFilename + "");
+                            LogManager.Logging("Get RemoveVersionInfo from " + AppsUrl + "/webterminal/v2/" + xVersionFolder + "/" + SelbetraWebterminalVersioninfoJsonFilename);
+                            json = webClient.DownloadString(AppsUrl + "/webterminal/v2/" + xVersionFolder + "/Beta/" + SelbetraWebterminalVersioninfoJsonFilename);
                             break;
                         case "Alpha":
-                            LogManager.Logging("Get RemoveVersionInfo from " + AppsUrl + "/webterminal/v2/" + xVersionFolder + "/" + SelbetraWebterminalVersioninfoJsonFilename + "");
-                            json = webClient.DownloadString(AppsUrl + "/webterminal/v2/" + xVersionFolder + "/Alpha/" + SelbetraWebterminalVersioninfoJsonFilename + "");
+                            LogManager.Logging("Get RemoveVersionInfo from " + AppsUrl + "/webterminal/v2/" + xVersionFolder + "/" + SelbetraWebterminalVersioninfoJsonFilename);
+                            json = webClient.DownloadString(AppsUrl + "/webterminal/v2/" + xVersionFolder + "/Alpha/" + SelbetraWebterminalVersioninfoJsonFilename);
                             break;
                     }
                     #endregion
