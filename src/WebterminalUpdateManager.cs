@@ -388,7 +388,7 @@ namespace Selbetra.Webterminal.Updateservice.Manager
                                                      .OrderByDescending(f => f.CreationTime)
                                                      .Skip(6)
                                                      .ToList();
-            xDirectoryInfoList.FindAll(xF => xF.Name.StartsWith($"{SelbetraWebsitename}_"))
+            xDirectoryInfoList
                               .ForEach(f =>
                               {
                                   f.Delete(true);
